@@ -128,7 +128,7 @@ namespace Remote2ControlLib.Devices.Mapping
             var translated = TranslateMapping(mapping, rawCommands);
             return new AnalogOutputPortConfig
             {
-                Direction = Direction.Input,
+                Direction = Direction.Output,
                 PortNumber = portNumber,
                 Value = translated["Value"],
                 NameFallback = translated["NameFallback"],

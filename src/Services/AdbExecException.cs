@@ -1,0 +1,5 @@
+namespace Remote2ControlLib.Services;
+
+public class AdbExecException(string message) : Exception(message)
+{
+}

@@ -1,0 +1,5 @@
+namespace Remote2ControlLib.Services;
+
+public class NoDevicesFoundException(string message) : Exception(message)
+{
+}

@@ -1,0 +1,5 @@
+namespace Remote2ControlLib.Services;
+
+public class UnableToExtractAccessKeyException(string message) : Exception(message)
+{
+}

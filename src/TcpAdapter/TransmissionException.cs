@@ -1,0 +1,5 @@
+namespace Remote2ControlLib.TcpAdapter;
+
+public class TransmissionException(string message, Exception? innerException) : Exception(message, innerException)
+{
+}
