@@ -9,20 +9,20 @@ namespace Remote2ControlLib.Devices
     /// </summary>
     public class C4lDeviceMapping
     {
-        const string CONFIG_PREFIX = "PA";
+        internal const string CONFIG_PREFIX = "PA";
 
         // Projekt
-        const int PROJECT_NR = 1;
-        const int SERIEN_NR = 9;
+        internal const int PROJECT_NR = 1;
+        internal const int SERIEN_NR = 9;
 
         // Sprache
-        const int LANGUAGE = 5;
+        internal const int LANGUAGE = 5;
 
         // Software-Version
-        const int SOFTWARE_VERSION = 0;
+        internal const int SOFTWARE_VERSION = 0;
 
         // Systemzeit
-        const string SYSTEM_TIME = "SC";
+        internal const string SYSTEM_TIME = "SC";
 
         // Ethernet
         const int ETH_IP_V4 = 101;

@@ -1,6 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
+using static Remote2ControlLib.Devices.C4lDeviceMapping;
 
 namespace Remote2ControlLib.Devices.Mapping
 {
@@ -10,14 +9,10 @@ namespace Remote2ControlLib.Devices.Mapping
     /// </summary>
     public class SystemConfigMapper : IConfigMapper<SystemConfig>
     {
-        const string CONFIG_PREFIX = "PA";
-
-        const int SOFTWARE_VERSION = 0;
-        const int PROJECT_NR = 1;
-        const int LANGUAGE = 5;
-        const int SERIEN_NR = 9;
+        /// <summary>
+        /// The same code C4LDevice checks for GMP; "1" means GMP is on.
+        /// </summary>
         const int CAN_GMP = 12;
-        const string SYSTEM_TIME = "SC";
 
         private Dictionary<string, string> Mapping()
         {
