@@ -106,7 +106,6 @@ public class GatewayTests : IDisposable
         var previous = Directory.GetCurrentDirectory();
         using var sftp = new SftpClient(Host, Port, User, Password);
         sftp.Connect();
-        Run("true");
         try
         {
             Directory.SetCurrentDirectory(folder);
