@@ -301,7 +301,7 @@ public class C4LDevice(string host, uint port, DeviceProtocol deviceProtocol, Fu
             // as not required.
             AuthRequired = response.Value == "1";
         }
-        catch (TimeoutException)
+        catch (TransmissionException ex) when (ex.InnerException is TimeoutException)
         {
             logger.Debug("GAMP Enabled check resulted in timeout, assuming no GAMP is enabled.");
             return false;
@@ -340,7 +340,15 @@ public class C4LDevice(string host, uint port, DeviceProtocol deviceProtocol, Fu
     protected virtual async Task<TcpClient> ConnectAsync()
     {
         var client = new TcpClient();
-        await client.ConnectAsync(Host, (int)Port).ConfigureAwait(false);
+        try
+        {
+            await client.ConnectAsync(Host, (int)Port).ConfigureAwait(false);
+        }
+        catch
+        {
+            client.Dispose();
+            throw;
+        }
 
         return client;
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Renci.SshNet;
 
@@ -11,7 +12,10 @@ namespace Remote2ControlLib.Services;
 public class Android4VncService : IAndroidVncService
 {
     public uint LocalVncPort => 5901;
-    public string Password => "123456";
+    /// <summary>
+    /// New for each instance; VNC authentication uses at most 8 characters.
+    /// </summary>
+    public string Password { get; } = RandomNumberGenerator.GetString("ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789", 8);
 
     public readonly uint RemoteVncPort = 5901;
     protected IAsyncResult RunningVncCommand;
@@ -47,7 +51,7 @@ public class Android4VncService : IAndroidVncService
     {
         ensureConnected();
 
-        var commandS = "sudo systemctl start virtualhere.service";
+        var commandS = "adb shell pkill android_vncs";
 
         var commandObj = await this.Client.RunCommandAsync(commandS);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Remote2ControlLib.Services;
 using Newtonsoft.Json;
@@ -15,7 +16,10 @@ public class Android9VncService : IAndroidVncService
     private readonly ITerminalClient _client;
 
     public uint LocalVncPort => 5901;
-    public string Password => "123456";
+    /// <summary>
+    /// New for each instance; VNC authentication uses at most 8 characters.
+    /// </summary>
+    public string Password { get; } = RandomNumberGenerator.GetString("ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789", 8);
 
     public readonly uint RemoteVncPort = 5901;
     private IAsyncResult? _runningVncCommand;
@@ -44,12 +48,12 @@ public class Android9VncService : IAndroidVncService
             accessKey = await ExtractExtraAccessKey();
         }
 
-        // The access key and password go into the command unquoted, so a value with spaces or
-        // shell characters changes the command.
+        // adb hands its arguments to the device's shell as one line, so the access key read from
+        // the device is quoted for that shell and again for the host's.
         var commandS = $"adb shell am start-foreground-service" +
                        $" -n {_packageName}/.MainService" +
                        $" -a {_packageName}.ACTION_START" +
-                       $" --es {_packageName}.EXTRA_ACCESS_KEY {accessKey}" +
+                       $" --es {_packageName}.EXTRA_ACCESS_KEY {ShellQuote(ShellQuote(accessKey))}" +
                        $" --es {_packageName}.EXTRA_REQUEST_ID abc123" +
                        $" --ei {_packageName}.EXTRA_PORT {RemoteVncPort}" +
                        $" --es {_packageName}.EXTRA_PASSWORD {Password} " +
@@ -99,6 +103,11 @@ public class Android9VncService : IAndroidVncService
         return result.Result.Trim('\n');
     }
 
+    /// <summary>
+    /// Single quotes guard the value from a shell; each inner quote is closed, escaped and reopened.
+    /// </summary>
+    private static string ShellQuote(string value) => "'" + value.Replace("'", "'\\''") + "'";
+
     public void HandleVncInstance(IAsyncResult asyncResult)
     {
         var isCompleted = asyncResult.IsCompleted;
@@ -115,7 +124,7 @@ public class Android9VncService : IAndroidVncService
         var commandS = $"adb shell am start-foreground-service" +
                        $" -n {_packageName}/.MainService" +
                        $" -a {_packageName}.ACTION_STOP" +
-                       $" --es {_packageName}.EXTRA_ACCESS_KEY {extraAccessKey}" +
+                       $" --es {_packageName}.EXTRA_ACCESS_KEY {ShellQuote(ShellQuote(extraAccessKey))}" +
                        $" --es {_packageName}.EXTRA_REQUEST_ID def456";
 
         var commandObj = await _client.RunCommandAsync(commandS);

@@ -35,7 +35,7 @@ public class LogDownloadService(SshClient sshClient, SftpClient sftpClient)
         return Task.Run(() =>
         {
             // Execute blocks until the remote command ends and returns its standard output only.
-            var cmd = sshClient.CreateCommand(command);
+            using var cmd = sshClient.CreateCommand(command);
             return cmd.Execute();
         });
     }

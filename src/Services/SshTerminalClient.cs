@@ -32,8 +32,13 @@ public class SshTerminalClient(SshClient baseClient) : ITerminalClient
 
     public IAsyncResult RunAsync(string commandS, AsyncCallback callback = null)
     {
-        // Returns as soon as the command starts; the command object is not kept, so output is
-        // never read back here.
-        return this.baseClient.CreateCommand(commandS).BeginExecute(callback);
+        // Returns as soon as the command starts; output is never read back here, and the command
+        // is disposed once it has ended.
+        var command = this.baseClient.CreateCommand(commandS);
+        return command.BeginExecute(asyncResult =>
+        {
+            callback?.Invoke(asyncResult);
+            command.Dispose();
+        });
     }
 }

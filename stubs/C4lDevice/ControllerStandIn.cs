@@ -28,6 +28,11 @@ public class ControllerStandIn : IDisposable
     /// </summary>
     public int DropConnections { get; set; }
 
+    /// <summary>
+    /// Frames with these codes get no reply, as from a device that does not know them.
+    /// </summary>
+    public HashSet<string> Unanswered { get; } = new HashSet<string>();
+
     public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
     public ControllerStandIn(IDictionary<string, string> table, int port = 0)
@@ -98,6 +103,10 @@ public class ControllerStandIn : IDisposable
                 if (drop)
                 {
                     return;
+                }
+                if (Unanswered.Contains(frame))
+                {
+                    continue;
                 }
                 var reply = Encoding.UTF8.GetBytes(Start + Answer(frame) + Stop);
                 await stream.WriteAsync(reply, _stop.Token);

@@ -19,7 +19,7 @@ echo "$user:$password" | chpasswd
 usermod -aG adm "$user"
 home=$(getent passwd "$user" | cut -d: -f6)
 
-cp -a "$here/home/." "$home/"
+cp -a --remove-destination "$here/home/." "$home/"
 mkdir -p "$home/panel/sdcard" "$home/.ssh"
 echo "PATH=$home/bin:/usr/local/bin:/usr/bin:/bin" > "$home/.ssh/environment"
 chown -R "$user:$user" "$home"

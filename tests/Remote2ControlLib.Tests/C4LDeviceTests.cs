@@ -245,6 +245,15 @@ public class C4LDeviceTests
     }
 
     [Fact]
+    public async Task UnansweredGmpCheckAssumesNoAuthentication()
+    {
+        using var controller = new Controller(Table());
+        controller.StandIn.Unanswered.Add("PA12");
+        var result = await controller.Device.SendCommandsAsync(new List<string> { "PA9" });
+        Assert.Equal("9", result["PA9"]);
+    }
+
+    [Fact]
     public async Task RefusedConnectionFails()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -46,16 +46,23 @@ public class GatewayTests : IDisposable
         Assert.True(await service.InstallVncOnRemoteAsync());
         Assert.True(await service.IsVncAppInstalledAsync());
 
+        Assert.NotEqual(service.Password, new Android4VncService(_client).Password);
         Assert.True(await service.StartVncOnRemote());
+        Assert.True(await Eventually(() => Calls().Contains($"android_vncs -p {service.Password} -r 0 -s 100 -P 5901 -i enable")));
+        Assert.NotEmpty(Run("pgrep -x android_vncs"));
+
+        Assert.True(await service.StopVncOnRemote());
+        Assert.True(await Eventually(() => Run("pgrep -x android_vncs") == ""));
+    }
+
+    private static async Task<bool> Eventually(Func<bool> condition)
+    {
         var deadline = DateTime.UtcNow.AddSeconds(10);
-        while (!Calls().Contains("android_vncs -p 123456 -r 0 -s 100 -P 5901 -i enable") && DateTime.UtcNow < deadline)
+        while (!condition() && DateTime.UtcNow < deadline)
         {
             await Task.Delay(100);
         }
-        Assert.Contains("android_vncs -p 123456 -r 0 -s 100 -P 5901 -i enable", Calls());
-
-        Assert.True(await service.StopVncOnRemote());
-        Assert.Contains("systemctl start virtualhere.service", Calls());
+        return condition();
     }
 
     [Fact]
@@ -71,10 +78,18 @@ public class GatewayTests : IDisposable
         var defaults = Run("cat ~/panel/sdcard/Android/data/net.christianbeier.droidvnc_ng/files/defaults.json");
         var accessKey = Newtonsoft.Json.Linq.JObject.Parse(defaults)["accessKey"].ToString();
         Assert.Contains($"ACTION_START --es net.christianbeier.droidvnc_ng.EXTRA_ACCESS_KEY {accessKey} ", Calls());
-        Assert.Contains("EXTRA_PORT 5901 --es net.christianbeier.droidvnc_ng.EXTRA_PASSWORD 123456", Calls());
+        Assert.Contains($"EXTRA_PORT 5901 --es net.christianbeier.droidvnc_ng.EXTRA_PASSWORD {service.Password} ", Calls());
+        Assert.NotEqual(service.Password, new Android9VncService(_client).Password);
 
         Assert.True(await service.StopVncOnRemote());
         Assert.Contains($"ACTION_STOP --es net.christianbeier.droidvnc_ng.EXTRA_ACCESS_KEY {accessKey} ", Calls());
+
+        // A key set on the panel reaches am as it is, apostrophe and space included.
+        Run("""echo "\"accessKey\": \"Anna's key\"," > ~/panel/sdcard/Android/data/net.christianbeier.droidvnc_ng/files/defaults.json""");
+        Assert.True(await service.StartVncOnRemote());
+        Assert.Contains("ACTION_START --es net.christianbeier.droidvnc_ng.EXTRA_ACCESS_KEY Anna's key --es", Calls());
+        Assert.True(await service.StopVncOnRemote());
+        Assert.Contains("ACTION_STOP --es net.christianbeier.droidvnc_ng.EXTRA_ACCESS_KEY Anna's key --es", Calls());
     }
 
     [Fact]

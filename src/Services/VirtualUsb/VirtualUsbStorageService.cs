@@ -71,7 +71,7 @@ public class VirtualUsbStorageService(ITerminalClient client)
             return true;
         }
 
-        return true;
+        return HandleCommandResult(result);
     }
 
     public async Task<bool> MountServerAsync()
