@@ -1,5 +1,4 @@
 using Models = M2M_Broker_Config.Models;
-using M2M_Config = M2M_Broker_Config;
 using M2M_Broker_Config.DeviceRepository;
 using M2M_Broker_Config.Models;
 
@@ -23,11 +22,11 @@ public class CloudDeviceProvider: IDeviceRepositoryProvider {
 		var deviceApi = new M2MControlDogClient.Api.DeviceApi(configuration);
 
 		// Any API failure propagates from here; nothing is caught, so LoadAsync fails as a whole.
-		var re = await deviceApi.ApiDevicesGetAsync().ConfigureAwait(false);
+		var response = await deviceApi.ApiDevicesGetAsync().ConfigureAwait(false);
 
 		// Each Select wraps the previous anonymous object, so the final step reaches the device
 		// through six levels of .e.
-		var x = re.Data.Select(
+		var devices = response.Data.Select(
 			device => new {
 				device,
 				tcp = new DeviceTcpConfig {
@@ -69,9 +68,9 @@ public class CloudDeviceProvider: IDeviceRepositoryProvider {
 				e,
 				extraTunnelForwards = e.e.e.e.device.ExtraTunnelForwards?.AsParallel().Select(
 					(portForward) => new PortForwardConfig {
-						SourceIp = portForward.SourceIp is {} ? portForward.SourceIp : "127.0.0.1",
+						SourceIp = portForward.SourceIp ?? "127.0.0.1",
 						SourcePort = (int)portForward.SourcePort,
-						DestinationIp = portForward.DestinationIp is {} ? portForward.DestinationIp : "127.0.0.1",
+						DestinationIp = portForward.DestinationIp ?? "127.0.0.1",
 						DestinationPort = (int)portForward.DestinationPort,
 						Description = portForward.Description
 					}).ToList()
@@ -81,9 +80,9 @@ public class CloudDeviceProvider: IDeviceRepositoryProvider {
 				e,
 				extraDeviceForwards = e.e.e.e.e.device.ExtraDeviceForwards?.AsParallel().Select(
 					(portForward) => new PortForwardConfig {
-						SourceIp = portForward.SourceIp is {} ? portForward.SourceIp : "127.0.0.1",
+						SourceIp = portForward.SourceIp ?? "127.0.0.1",
 						SourcePort = (int)portForward.SourcePort,
-						DestinationIp = portForward.DestinationIp is {} ? portForward.DestinationIp : "127.0.0.1",
+						DestinationIp = portForward.DestinationIp ?? "127.0.0.1",
 						DestinationPort = (int)portForward.DestinationPort,
 						Description = portForward.Description
 					}).ToList()
@@ -96,20 +95,20 @@ public class CloudDeviceProvider: IDeviceRepositoryProvider {
 				// provider has key
 				Key = e.e.e.e.e.e.device.Id,
 				Name = e.e.e.e.e.e.device.Name,
-				IsGamp = e.e.e.e.e.e.device.IsGamp is {} ? e.e.e.e.e.e.device.IsGamp.Value : false,
+				IsGamp = e.e.e.e.e.e.device.IsGamp ?? false,
 				Description = e.e.e.e.e.e.device.Description,
 				Groups = new List<String>(e.e.e.e.e.e.device.Groups),
-				Metadata = e.e.e.e.e.e.device.Metadata is {} ? e.e.e.e.e.e.device.Metadata : new Dictionary<String, String>(),
+				Metadata = e.e.e.e.e.e.device.Metadata ?? new Dictionary<String, String>(),
 
 				DeviceTcp = e.e.e.e.e.e.tcp,
 				SshTunnel = e.e.e.e.ssh,
 				UsbGateway = e.e.e.usb,
-				ExtraTunnelForwards = e.e.extraTunnelForwards is {} ? e.e.extraTunnelForwards : new List<PortForwardConfig>(),
-				ExtraDeviceForwards = e.extraDeviceForwards is {} ? e.extraDeviceForwards : new List<PortForwardConfig> ()
+				ExtraTunnelForwards = e.e.extraTunnelForwards ?? new List<PortForwardConfig>(),
+				ExtraDeviceForwards = e.extraDeviceForwards ?? new List<PortForwardConfig>()
 			}
 		).ToList();
 		return new Models.DeviceRepository {
-			Devices = x
+			Devices = devices
 		};
 	}
 

@@ -1,5 +1,4 @@
 using M2M_Broker_Config.DeviceRepository;
-using M2M_Config = M2M_Broker_Config;
 using M2M_Broker_Config.Models;
 
 namespace M2M_Broker_Config.DeviceRepository.Provider;
