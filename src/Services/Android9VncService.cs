@@ -211,7 +211,7 @@ public class Android9VncService : IAndroidVncService
         // Create a dictionary with the defaults
         var defaults = new Dictionary<string, object>
     {
-        { "port", 5901 },
+        { "port", RemoteVncPort },
         { "portReverse", 5555 },
         { "portRepeater", 5556 },
         { "scaling", 1 },

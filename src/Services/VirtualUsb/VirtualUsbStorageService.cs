@@ -17,7 +17,7 @@ public class VirtualUsbStorageService(ITerminalClient client)
         ensureConnected();
 
         // ls fails when the folder is missing, so a zero exit means the scripts folder exists.
-        var commandS = $"ls ~/projects/vusbs";
+        var commandS = $"ls {PROJECT_PATH}";
         var result = await Client.RunCommandAsync(commandS);
 
         return result.ExitStatus == 0;
@@ -27,7 +27,7 @@ public class VirtualUsbStorageService(ITerminalClient client)
     {
         ensureConnected();
 
-        var commandS = "~/projects/vusbs/vusbs-attach-r-client.sh";
+        var commandS = $"{PROJECT_PATH}/vusbs-attach-r-client.sh";
 
         // The script's exit status is not checked; the method always returns true.
         await Client.RunCommandAsync(commandS);
@@ -39,7 +39,7 @@ public class VirtualUsbStorageService(ITerminalClient client)
     {
         ensureConnected();
 
-        var commandS = "~/projects/vusbs/vusbs-attach-rw-client.sh";
+        var commandS = $"{PROJECT_PATH}/vusbs-attach-rw-client.sh";
 
         await Client.RunCommandAsync(commandS);
 
@@ -50,7 +50,7 @@ public class VirtualUsbStorageService(ITerminalClient client)
     {
         ensureConnected();
 
-        var commandS = "~/projects/vusbs/vusbsc-detach-client.sh";
+        var commandS = $"{PROJECT_PATH}/vusbsc-detach-client.sh";
 
         await Client.RunCommandAsync(commandS);
 
@@ -61,7 +61,7 @@ public class VirtualUsbStorageService(ITerminalClient client)
     {
         ensureConnected();
 
-        var commandS = "~/projects/vusbs/vusbs-demount-server.sh";
+        var commandS = $"{PROJECT_PATH}/vusbs-demount-server.sh";
 
         var result = await Client.RunCommandAsync(commandS);
 
@@ -78,7 +78,7 @@ public class VirtualUsbStorageService(ITerminalClient client)
     {
         ensureConnected();
 
-        var commandS = "~/projects/vusbs/vusbs-mount-server.sh";
+        var commandS = $"{PROJECT_PATH}/vusbs-mount-server.sh";
 
 
         await Client.RunCommandAsync(commandS);
