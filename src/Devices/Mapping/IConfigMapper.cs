@@ -5,10 +5,10 @@ namespace Remote2ControlLib.Devices.Mapping{
 	/// Converts between raw command name/value pairs and a typed config; Commands lists the keys it
 	/// uses.
 	/// </summary>
-	interface IConfigMapper<Config>{
-		ICollection<System.String> Commands{get;}
-		Config ToConfig(IDictionary<System.String,System.String> rawCommands);
-		IDictionary<System.String,System.String> FromConfig(Config config);
+	interface IConfigMapper<TConfig>{
+		ICollection<string> Commands{get;}
+		TConfig ToConfig(IDictionary<string,string> rawCommands);
+		IDictionary<string,string> FromConfig(TConfig config);
 	}
 
 }
